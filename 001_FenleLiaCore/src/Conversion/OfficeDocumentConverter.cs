@@ -29,8 +29,8 @@ public static class OfficeDocumentConverter
     #region DOCX (Word Document)
 
     /// <summary>
-    /// Text is always converted. Font replacement runs only when the target charset is Unicode or
-    /// PrecomposedUnicode and targetUnicodeFont is not blank.
+    /// Text is always converted. Font replacement runs only when the target charset is Unicode
+    /// (precomposed) and targetUnicodeFont is not blank.
     /// </summary>
     public static void ConvertDocx(string inputPath, string outputPath, ToolkitOptions options,
         string targetUnicodeFont = "Times New Roman")
@@ -87,7 +87,7 @@ public static class OfficeDocumentConverter
                 }
             }
 
-            if (options.TargetCharset is VietnameseCharset.Unicode or VietnameseCharset.PrecomposedUnicode && !string.IsNullOrWhiteSpace(targetUnicodeFont))
+            if (options.TargetCharset is VietnameseCharset.Unicode && !string.IsNullOrWhiteSpace(targetUnicodeFont))
             {
                 foreach (var fonts in doc.Descendants(W + "rFonts"))
                 {
@@ -176,7 +176,7 @@ public static class OfficeDocumentConverter
 
         // Styles are handled once after the loop, because font names live in styles.xml and not in
         // the text parts. A workbook without that part keeps its fonts.
-        if (options.TargetCharset is VietnameseCharset.Unicode or VietnameseCharset.PrecomposedUnicode && !string.IsNullOrWhiteSpace(targetUnicodeFont))
+        if (options.TargetCharset is VietnameseCharset.Unicode && !string.IsNullOrWhiteSpace(targetUnicodeFont))
         {
             var stylesEntry = archive.GetEntry("xl/styles.xml");
             if (stylesEntry != null)
@@ -257,7 +257,7 @@ public static class OfficeDocumentConverter
                 }
             }
 
-            if (options.TargetCharset is VietnameseCharset.Unicode or VietnameseCharset.PrecomposedUnicode && !string.IsNullOrWhiteSpace(targetUnicodeFont))
+            if (options.TargetCharset is VietnameseCharset.Unicode && !string.IsNullOrWhiteSpace(targetUnicodeFont))
             {
                 foreach (var name in new[] { A + "latin", A + "ea", A + "cs" })
                 {
@@ -309,7 +309,7 @@ public static class OfficeDocumentConverter
         });
 
         // Replace legacy font names inside \fonttbl with target unicode font when converting to Unicode
-        if (options.TargetCharset is VietnameseCharset.Unicode or VietnameseCharset.PrecomposedUnicode && !string.IsNullOrWhiteSpace(targetUnicodeFont))
+        if (options.TargetCharset is VietnameseCharset.Unicode && !string.IsNullOrWhiteSpace(targetUnicodeFont))
         {
             // Applies anywhere in the text where a name starting ".Vn" or "VNI-" (any case) is
             // directly followed by ';', e.g. "{\f0 .VnTime;}" becomes "{\f0 Times New Roman;}".

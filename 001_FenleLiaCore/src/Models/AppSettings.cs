@@ -10,7 +10,7 @@ public sealed class AppSettings
     public InputMethod InputMethod { get; set; } = InputMethod.Telex;
     public VietnameseCharset Charset { get; set; } = VietnameseCharset.Unicode;
     public SwitchKeyMode SwitchKey { get; set; } = SwitchKeyMode.CtrlShift;
-    public ToneRule ToneRule { get; set; } = ToneRule.NewStyle;
+    public ToneRule ToneRule { get; set; } = ToneRule.Modern;
     public bool FreeToneMarking { get; set; }
     public bool SpellCheckEnabled { get; set; } = true;
     public bool AllowWAsU { get; set; } = true;

@@ -6,7 +6,7 @@ public static class CharsetMetadata
     /// These are labels shown to the user. Members without a case fall back to their enum name, so
     /// a new charset still displays something.
     /// </summary>
-    public static string GetDisplayName(VietnameseCharset charset)
+    public static string GetDisplayName(this VietnameseCharset charset)
     {
         return charset switch
         {

@@ -29,7 +29,7 @@ internal static class ThemeManager
         AccentBlue:  Color.FromArgb(21, 112, 239),
         AccentRed:   Color.FromArgb(217, 45, 32),
         AccentPurple:Color.FromArgb(124, 58, 237),
-        AccentText:  Color.White);
+        ButtonBg:    Color.White);
 
     public static readonly ThemePalette Dark = new(
         IsDark:      true,
@@ -42,7 +42,7 @@ internal static class ThemeManager
         AccentBlue:  Color.FromArgb(59, 130, 246),
         AccentRed:   Color.FromArgb(239, 68, 68),
         AccentPurple:Color.FromArgb(139, 92, 246),
-        AccentText:  Color.FromArgb(40, 48, 64));
+        ButtonBg:    Color.FromArgb(40, 48, 64));
 
     /// <summary>
     /// Any mode other than Light or Dark follows Windows. The registry is read on every call, so a
