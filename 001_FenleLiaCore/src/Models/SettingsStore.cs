@@ -46,6 +46,7 @@ public static class SettingsStore
                     // An explicit null in the file overrides the property initialisers, so these
                     // restore usable values.
                     settings.Macros ??= new(StringComparer.OrdinalIgnoreCase);
+                    IgnoreCaseInMacroKeys(settings);
                     settings.ExcludedProcesses ??= [];
                     settings.Hotkeys ??= new HotkeyConfig();
                     settings.CustomKeymap ??= new CustomKeymapConfig();
@@ -95,7 +96,22 @@ public static class SettingsStore
             throw new InvalidDataException("Tệp cấu hình không hợp lệ.");
         }
         settings.Macros ??= new(StringComparer.OrdinalIgnoreCase);
+        IgnoreCaseInMacroKeys(settings);
         settings.ExcludedProcesses ??= [];
         return settings;
+    }
+
+    /// <summary>
+    /// JSON gives the macro maps back with case-sensitive keys, while macro triggers compare
+    /// ignoring case (smart case expands "VN" through the key "vn"), so the maps are rebuilt with
+    /// that comparer.
+    /// </summary>
+    private static void IgnoreCaseInMacroKeys(AppSettings settings)
+    {
+        settings.Macros = new(settings.Macros, StringComparer.OrdinalIgnoreCase);
+        foreach (var name in settings.MacroProfiles.Keys.ToList())
+        {
+            settings.MacroProfiles[name] = new(settings.MacroProfiles[name], StringComparer.OrdinalIgnoreCase);
+        }
     }
 }
