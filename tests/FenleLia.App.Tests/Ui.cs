@@ -1,0 +1,62 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FenleLia.App.Tests;
+
+/// <summary>Reaches into the windows the way a user would: fields, clicks, and answers to modal windows.</summary>
+internal static class Ui
+{
+    /// <summary>Settings and the Chinese dictionaries are written under a fresh temporary folder.</summary>
+    [ModuleInitializer]
+    internal static void UseTemporaryConfigFolder()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "fenlelia-app-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+    }
+
+    public static T Field<T>(object owner, string name)
+        => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
+
+    public static IEnumerable<Control> Descendants(Control root)
+        => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+    public static T Find<T>(Control root, string text) where T : Control
+        => Descendants(root).OfType<T>().First(c => c.Text == text);
+
+    /// <summary>Clicks as the user does, also on a tab page that is not in front.</summary>
+    public static void Click(Control root, string buttonText)
+        => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(Find<Button>(root, buttonText), [EventArgs.Empty]);
+
+    /// <summary>
+    /// Runs the action and answers the modal windows it opens: a file dialog is given the path and
+    /// accepted, any other window is closed.
+    /// </summary>
+    public static void AnsweringModals(Action action, string? path = null)
+    {
+        var known = Application.OpenForms.Cast<Form>().ToList();
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (_, _) =>
+        {
+            foreach (var modal in Application.OpenForms.Cast<Form>().Except(known).ToList())
+            {
+                var fileName = Descendants(modal).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                if (fileName != null && path != null && modal.AcceptButton is Button accept)
+                {
+                    fileName.Text = path;
+                    path = null;
+                    accept.PerformClick();
+                }
+                else
+                {
+                    modal.Close();
+                }
+            }
+        };
+        timer.Start();
+        action();
+    }
+}
