@@ -48,11 +48,18 @@ public class WindowTests
     }
 
     [Fact]
-    public void Toolkit_lists_the_symbols()
+    public void Toolkit_lists_the_symbols_and_a_double_click_copies_one()
     {
         using var form = new ToolkitForm(new AppSettings());
+        form.Show();
         var grid = Ui.Descendants(form).OfType<DataGridView>().Single();
-        Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[0].Value == ":tm" && (string)r.Cells[1].Value == "™");
+        var row = grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == ":tm");
+
+        typeof(DataGridView).GetMethod("OnCellDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .Invoke(grid, [new DataGridViewCellEventArgs(0, row.Index)]);
+
+        Assert.Equal("™", Clipboard.GetText());
+        Assert.Equal("Đã sao chép ký hiệu: ™", Ui.Field<Label>(form, "_lblStatus").Text);
     }
 
     [Fact]
