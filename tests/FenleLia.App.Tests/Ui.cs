@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -8,15 +7,6 @@ namespace FenleLia.App.Tests;
 /// <summary>Reaches into the windows the way a user would: fields, clicks, and answers to modal windows.</summary>
 internal static class Ui
 {
-    /// <summary>Settings and the Chinese dictionaries are written under a fresh temporary folder.</summary>
-    [ModuleInitializer]
-    internal static void UseTemporaryConfigFolder()
-    {
-        var folder = Path.Combine(Path.GetTempPath(), "fenlelia-app-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-    }
-
     public static T Field<T>(object owner, string name)
         => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
 
