@@ -1,6 +1,7 @@
 #if NETFRAMEWORK
 using System.Collections.Concurrent;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
 namespace System.Text.RegularExpressions
@@ -26,36 +27,36 @@ namespace FenleLia.Core.Conversion
     {
         private static readonly ConcurrentDictionary<(Type, string), Regex> Cache = new();
 
-        public static Regex For(Type owner, string methodName) => Cache.GetOrAdd((owner, methodName), key =>
+        public static Regex For(Type owner, [CallerMemberName] string methodName = "") => Cache.GetOrAdd((owner, methodName), key =>
             new Regex(key.Item1.GetMethod(key.Item2, BindingFlags.NonPublic | BindingFlags.Static)!
                 .GetCustomAttribute<GeneratedRegexAttribute>()!.Pattern));
     }
 
     public static partial class CharsetConverter
     {
-        private static partial Regex NcrDecRegex() => GeneratedRegexCache.For(typeof(CharsetConverter), nameof(NcrDecRegex));
-        private static partial Regex NcrHexRegex() => GeneratedRegexCache.For(typeof(CharsetConverter), nameof(NcrHexRegex));
+        private static partial Regex NcrDecRegex() => GeneratedRegexCache.For(typeof(CharsetConverter));
+        private static partial Regex NcrHexRegex() => GeneratedRegexCache.For(typeof(CharsetConverter));
     }
 
     public static partial class SubtitleConverter
     {
-        private static partial Regex SrtTimestampRegex() => GeneratedRegexCache.For(typeof(SubtitleConverter), nameof(SrtTimestampRegex));
-        private static partial Regex AssTagRegex() => GeneratedRegexCache.For(typeof(SubtitleConverter), nameof(AssTagRegex));
+        private static partial Regex SrtTimestampRegex() => GeneratedRegexCache.For(typeof(SubtitleConverter));
+        private static partial Regex AssTagRegex() => GeneratedRegexCache.For(typeof(SubtitleConverter));
     }
 
     public static partial class TextUtilities
     {
-        private static partial Regex HtmlTagRegex() => GeneratedRegexCache.For(typeof(TextUtilities), nameof(HtmlTagRegex));
-        private static partial Regex WordTokenRegex() => GeneratedRegexCache.For(typeof(TextUtilities), nameof(WordTokenRegex));
+        private static partial Regex HtmlTagRegex() => GeneratedRegexCache.For(typeof(TextUtilities));
+        private static partial Regex WordTokenRegex() => GeneratedRegexCache.For(typeof(TextUtilities));
     }
 
     public static partial class ToolkitService
     {
-        private static partial Regex NcrDecDetectRegex() => GeneratedRegexCache.For(typeof(ToolkitService), nameof(NcrDecDetectRegex));
-        private static partial Regex NcrHexDetectRegex() => GeneratedRegexCache.For(typeof(ToolkitService), nameof(NcrHexDetectRegex));
-        private static partial Regex VniDetectRegex() => GeneratedRegexCache.For(typeof(ToolkitService), nameof(VniDetectRegex));
-        private static partial Regex ViqrDetectRegex() => GeneratedRegexCache.For(typeof(ToolkitService), nameof(ViqrDetectRegex));
-        private static partial Regex MultiSpaceRegex() => GeneratedRegexCache.For(typeof(ToolkitService), nameof(MultiSpaceRegex));
+        private static partial Regex NcrDecDetectRegex() => GeneratedRegexCache.For(typeof(ToolkitService));
+        private static partial Regex NcrHexDetectRegex() => GeneratedRegexCache.For(typeof(ToolkitService));
+        private static partial Regex VniDetectRegex() => GeneratedRegexCache.For(typeof(ToolkitService));
+        private static partial Regex ViqrDetectRegex() => GeneratedRegexCache.For(typeof(ToolkitService));
+        private static partial Regex MultiSpaceRegex() => GeneratedRegexCache.For(typeof(ToolkitService));
     }
 }
 #endif
