@@ -14,6 +14,8 @@ public class WindowTests
         form.Show();
         var input = Ui.Field<TextBox>(form, "_txtInput");
         var output = Ui.Field<TextBox>(form, "_txtOutput");
+        var charsetGroup = Ui.Find<GroupBox>(form, "Cấu hình chuyển mã (14 bảng mã)");
+        var groupHeight = charsetGroup.Height;
 
         input.Text = "TiÕng ViÖt";
         Ui.Click(form, "Tự nhận diện nguồn");
@@ -40,6 +42,10 @@ public class WindowTests
             Ui.Click(form, button);
             Assert.Equal(expected, output.Text);
         }
+        // The status line changed with each click; the option group keeps its height and the
+        // source box keeps room to type in at the window's own size.
+        Assert.Equal(groupHeight, charsetGroup.Height);
+        Assert.True(input.Height >= 100, $"source box is {input.Height} px high");
 
         Ui.Field<TextBox>(form, "_txtNumberInput").Text = "1.250.000";
         Assert.Equal("Một triệu hai trăm năm mươi nghìn đồng", Ui.Field<TextBox>(form, "_txtNumberWords").Text);

@@ -64,7 +64,7 @@ public sealed class ToolkitForm : Form
 
         var configLayout = new TableLayoutPanel
         {
-            Dock = DockStyle.Fill,
+            Dock = DockStyle.Top,
             ColumnCount = 5,
             RowCount = 2,
             AutoSize = true
@@ -400,7 +400,7 @@ public sealed class ToolkitForm : Form
         toolLayout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
 
         var numGroup = new GroupBox { Text = "Đổi số tiền / số nguyên sang chữ tiếng Việt", Dock = DockStyle.Fill, AutoSize = true, Padding = new Padding(10) };
-        var numLayout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 3, RowCount = 2, AutoSize = true };
+        var numLayout = new TableLayoutPanel { Dock = DockStyle.Top, ColumnCount = 3, RowCount = 2, AutoSize = true };
         numLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
         numLayout.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
         numLayout.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
