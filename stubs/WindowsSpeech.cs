@@ -2,7 +2,8 @@
 // not have. It holds only the members that TextToSpeechService calls, and hands the text on to
 // espeak-ng (Debian's espeak-ng package): one espeak-ng process per reading, fed the text on its
 // standard input; cancelling ends that process. The voices are the ones `espeak-ng --voices` lists,
-// named by their espeak-ng language ("vi" for Vietnamese), and none where espeak-ng is missing.
+// read once, named by their espeak-ng language ("vi" for Vietnamese), and none where espeak-ng is
+// missing.
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -12,10 +13,14 @@ namespace System.Speech.Synthesis;
 
 public sealed class SpeechSynthesizer : IDisposable
 {
+    private static readonly Lazy<ReadOnlyCollection<InstalledVoice>> Installed = new(ListEspeakVoices);
+
     private string? _voice;
     private Process? _reading;
 
-    public ReadOnlyCollection<InstalledVoice> GetInstalledVoices()
+    public ReadOnlyCollection<InstalledVoice> GetInstalledVoices() => Installed.Value;
+
+    private static ReadOnlyCollection<InstalledVoice> ListEspeakVoices()
     {
         var voices = new List<InstalledVoice>();
         try
