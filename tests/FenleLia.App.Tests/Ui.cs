@@ -18,8 +18,12 @@ internal static class Ui
 
     /// <summary>Clicks as the user does, also on a tab page that is not in front.</summary>
     public static void Click(Control root, string buttonText)
-        => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .Invoke(Find<Button>(root, buttonText), [EventArgs.Empty]);
+        => Raise(Find<Button>(root, buttonText), "OnClick", EventArgs.Empty);
+
+    /// <summary>Raises an event through the control's own protected On… method, as the user's input does.</summary>
+    public static void Raise(Control control, string onMethod, EventArgs args)
+        => control.GetType().GetMethod(onMethod, BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(control, [args]);
 
     /// <summary>
     /// Runs the action and answers the modal windows it opens: a file dialog is given the path and

@@ -61,8 +61,7 @@ public class WindowTests
         var grid = Ui.Descendants(form).OfType<DataGridView>().Single();
         var row = grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == ":tm");
 
-        typeof(DataGridView).GetMethod("OnCellDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
-            .Invoke(grid, [new DataGridViewCellEventArgs(0, row.Index)]);
+        Ui.Raise(grid, "OnCellDoubleClick", new DataGridViewCellEventArgs(0, row.Index));
 
         Assert.Equal("™", Clipboard.GetText());
         Assert.Equal("Đã sao chép ký hiệu: ™", Ui.Field<Label>(form, "_lblStatus").Text);
@@ -76,14 +75,13 @@ public class WindowTests
         File.WriteAllText(file, "TiÕng ViÖt");
         using var form = new ToolkitForm(new AppSettings { Charset = VietnameseCharset.Tcvn3 });
         form.Show();
-        var drop = typeof(Control).GetMethod("OnDragDrop", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
 
-        drop.Invoke(form, [new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)]);
+        Ui.Raise(form, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
         Assert.Equal(Path.Combine(folder, "a_unicode.txt"), Ui.Field<TextBox>(form, "_txtTargetFile").Text);
         Ui.AnsweringModals(() => Ui.Click(form, "Chuyển mã tệp (Giữ nguyên định dạng)"));
         Assert.Equal("Tiếng Việt", File.ReadAllText(Path.Combine(folder, "a_unicode.txt")));
 
-        drop.Invoke(form, [new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { folder }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)]);
+        Ui.Raise(form, "OnDragDrop", new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { folder }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
         Assert.Equal(folder + "_converted", Ui.Field<TextBox>(form, "_txtTargetFolder").Text);
         Ui.AnsweringModals(() => Ui.Click(form, "Chuyển mã cả thư mục"));
         Assert.Equal("Batch: 2/2 tệp thành công.", Ui.Field<Label>(form, "_lblStatus").Text);
@@ -149,13 +147,12 @@ public class WindowTests
         form.Show();
         var boxes = Ui.Field<System.Collections.IDictionary>(form, "_hotkeyBoxes");
         TextBox Box(string id) => (TextBox)boxes[id]!.GetType().GetField("Item2")!.GetValue(boxes[id]);
-        var keyDown = typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
 
         Ui.Click(form, "Khôi phục mặc định");
         Assert.Equal("Ctrl + Shift + O", Box("ScreenOcr").Text);
-        keyDown.Invoke(Box("OpenToolkit"), [new KeyEventArgs(Keys.K)]);
+        Ui.Raise(Box("OpenToolkit"), "OnKeyDown", new KeyEventArgs(Keys.K));
         Assert.Equal("Ctrl + Shift + F6", Box("OpenToolkit").Text);
-        keyDown.Invoke(Box("OpenToolkit"), [new KeyEventArgs(Keys.Control | Keys.Alt | Keys.K)]);
+        Ui.Raise(Box("OpenToolkit"), "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Alt | Keys.K));
         Ui.Descendants(form).OfType<Button>().Where(b => b.Text == "Tắt").ElementAt(2).PerformClick();
         Ui.Field<TextBox>(form, "_txtAcute").Text = "1";
         Assert.Equal(new HotkeyBinding(false, false, true, 0x4F).FormatDisplay(), settings.Hotkeys.ScreenOcr.FormatDisplay());
