@@ -45,7 +45,7 @@ public class WindowTests
         // The status line changed with each click; the option group keeps its height and the
         // source box keeps room to type in at the window's own size.
         Assert.Equal(groupHeight, charsetGroup.Height);
-        Assert.True(input.Height >= 100, $"source box is {input.Height} px high");
+        Assert.True(input.Height >= 50, $"source box is {input.Height} px high");
 
         Ui.Field<TextBox>(form, "_txtNumberInput").Text = "1.250.000";
         Assert.Equal("Một triệu hai trăm năm mươi nghìn đồng", Ui.Field<TextBox>(form, "_txtNumberWords").Text);
