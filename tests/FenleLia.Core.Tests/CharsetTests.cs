@@ -61,6 +61,8 @@ public class CharsetTests
         Assert.Equal("Tiếng Việt", CharsetConverter.ToUnicode(nfd, VietnameseCharset.UnicodeCompound));
         Assert.Equal("ạ &#-1; &#xD800;", CharsetConverter.ToUnicode("&#7841; &#-1; &#xD800;", VietnameseCharset.NcrDecimal));
         Assert.Equal("é", CharsetConverter.ToUnicode("&#Xe9;", VietnameseCharset.NcrHex));
+        Assert.Equal("&#128512;", CharsetConverter.FromUnicode("😀", VietnameseCharset.NcrDecimal));
+        Assert.Equal("😀", CharsetConverter.ToUnicode(CharsetConverter.FromUnicode("😀", VietnameseCharset.NcrHex), VietnameseCharset.NcrHex));
     }
 
     [Theory]

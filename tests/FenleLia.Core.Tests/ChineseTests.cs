@@ -1,3 +1,4 @@
+using System.Reflection;
 using FenleLia.Core.Conversion;
 using FenleLia.Core.Engines;
 using FenleLia.Core.Models;
@@ -42,6 +43,18 @@ public class ChineseTests
         var engine = new ChinesePinyinEngine(ChineseInputMode.PinyinSimplified);
         Assert.Equal("认", TypingHost.Type(engine, "ren2", Settings));
         Assert.Equal("认", TypingHost.Type(engine, "ren ", Settings));
+
+        // A frequency file that is locked when the next run first reads it is read again at the
+        // next pick instead of being overwritten.
+        var count = ChineseUserDictionary.GetFrequency("ren", "认");
+        typeof(ChineseUserDictionary).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
+        ((Dictionary<string, int>)typeof(ChineseUserDictionary).GetField("Frequencies", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Clear();
+        using (File.Open(Path.Combine(SettingsStore.GetAppDataDirectory(), "chinese_freq.json"), FileMode.Open, FileAccess.Read, FileShare.None))
+        {
+            Assert.Equal("人", TypingHost.Type(engine, "ren ", Settings));
+        }
+        Assert.Equal("认", TypingHost.Type(engine, "ren ", Settings));
+        Assert.Equal(count + 1, ChineseUserDictionary.GetFrequency("ren", "认"));
     }
 
     [Fact]

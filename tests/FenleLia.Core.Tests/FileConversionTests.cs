@@ -73,6 +73,12 @@ public class FileConversionTests
         OfficeDocumentConverter.ConvertAnyFile(Path.Combine(folder, "a.rtf"), Path.Combine(folder, "b.rtf"), Tcvn3ToUnicode);
 
         Assert.Equal(@"{\rtf1{\fonttbl{\f0 Times New Roman;}}\f0 Ti\u7871?ng}", File.ReadAllText(Path.Combine(folder, "b.rtf")));
+
+        // Bytes the charset leaves are read in the declared code page, and only the font table
+        // takes the new font name.
+        File.WriteAllText(Path.Combine(folder, "c.rtf"), @"{\rtf1\ansi\ansicpg1252{\fonttbl{\f0 VNI-Times;}}\f0 \'93Vie\'e4t\'94 at site.vn now;}", Encoding.ASCII);
+        OfficeDocumentConverter.ConvertAnyFile(Path.Combine(folder, "c.rtf"), Path.Combine(folder, "d.rtf"), new ToolkitOptions { SourceCharset = VietnameseCharset.VniWindows });
+        Assert.Equal(@"{\rtf1\ansi\ansicpg1252{\fonttbl{\f0 Times New Roman;}}\f0 \u8220?Vi\u7879?t\u8221? at site.vn now;}", File.ReadAllText(Path.Combine(folder, "d.rtf")));
     }
 
     [Fact]

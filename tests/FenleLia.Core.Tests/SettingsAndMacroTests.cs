@@ -26,6 +26,7 @@ public class SettingsAndMacroTests
         var loaded = SettingsStore.Load(path);
         Assert.Equal((InputMethod.Vni, AppThemeMode.Dark, "không"), (loaded.InputMethod, loaded.ThemeMode, loaded.GetActiveMacroMap()["KO"]));
         Assert.Equal("Alt + T", loaded.Hotkeys.OpenToolkit.FormatDisplay());
+        Assert.Equal("không", settings.Clone().GetActiveMacroMap()["KO"]);
 
         SettingsStore.ExportBackup(settings, path);
         Assert.Equal(InputMethod.Vni, SettingsStore.ImportBackup(path).InputMethod);
@@ -47,6 +48,10 @@ public class SettingsAndMacroTests
         Assert.NotNull(loaded.Hotkeys);
         Assert.NotNull(loaded.CustomKeymap);
         Assert.Equal("vi", loaded.ActiveEngineId);
+
+        // Keys that differ only in case become one instead of costing the whole file.
+        loaded = SettingsStore.Load(TempFile("{\"ThemeMode\":\"Dark\",\"Macros\":{\"Ngay\":\"a\",\"ngay\":\"b\"}}"));
+        Assert.Equal((AppThemeMode.Dark, "b"), (loaded.ThemeMode, loaded.Macros["NGAY"]));
     }
 
     [Fact]

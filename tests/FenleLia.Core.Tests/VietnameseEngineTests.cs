@@ -61,6 +61,7 @@ public class VietnameseEngineTests
     public void Repeating_a_modifier_undoes_it_and_types_the_key()
     {
         Assert.Equal("as aa dd ", Type("ass aaa ddd ", new AppSettings()));
+        Assert.Equal("uo77 ", Type("uo777 ", new AppSettings { InputMethod = InputMethod.Vni }));
     }
 
     [Fact]
@@ -83,6 +84,8 @@ public class VietnameseEngineTests
     {
         Assert.Equal("text ", Type("text ", new AppSettings { AutoRestoreInvalidWord = true }));
         Assert.Equal("tẽt ", Type("text ", new AppSettings()));
+        // A letter removed with backspace after a tone key is not typed back by the restore.
+        Assert.Equal("mặ ", Type("mawtj\b ", new AppSettings { AutoRestoreInvalidWord = true, FreeToneMarking = true }));
         Assert.Equal("case ", Type("case ", new AppSettings { EnglishDictionaryExclusion = true }));
     }
 

@@ -188,12 +188,13 @@ public static partial class CharsetConverter
     private static string EncodeNcrDecimal(string input)
     {
         var sb = new StringBuilder(input.Length * 2);
-        foreach (char ch in input)
+        for (int i = 0; i < input.Length; i++)
         {
-            // Each non-ASCII UTF-16 unit becomes one entity, e.g. 'ạ' (U+1EA1) gives "&#7841;".
-            // ASCII stays literal.
-            if (ch > 0x7F) sb.Append("&#").Append((int)ch).Append(';');
-            else sb.Append(ch);
+            // Each non-ASCII code point becomes one entity, e.g. 'ạ' (U+1EA1) gives "&#7841;" and a
+            // surrogate pair such as U+1F600 gives "&#128512;". ASCII stays literal.
+            int cp = char.IsSurrogatePair(input, i) ? char.ConvertToUtf32(input, i++) : input[i];
+            if (cp > 0x7F) sb.Append("&#").Append(cp).Append(';');
+            else sb.Append((char)cp);
         }
         return sb.ToString();
     }
@@ -221,12 +222,13 @@ public static partial class CharsetConverter
     private static string EncodeNcrHex(string input)
     {
         var sb = new StringBuilder(input.Length * 2);
-        foreach (char ch in input)
+        for (int i = 0; i < input.Length; i++)
         {
-            // X4 pads to at least four uppercase hex digits, so 'é' gives "&#x00E9;" and 'ạ' gives
-            // "&#x1EA1;".
-            if (ch > 0x7F) sb.Append("&#x").Append(((int)ch).ToString("X4", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
-            else sb.Append(ch);
+            // X4 pads to at least four uppercase hex digits, so 'é' gives "&#x00E9;", 'ạ' gives
+            // "&#x1EA1;" and a surrogate pair one entity for its code point, e.g. "&#x1F600;".
+            int cp = char.IsSurrogatePair(input, i) ? char.ConvertToUtf32(input, i++) : input[i];
+            if (cp > 0x7F) sb.Append("&#x").Append(cp.ToString("X4", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
+            else sb.Append((char)cp);
         }
         return sb.ToString();
     }

@@ -311,18 +311,29 @@ public static class OfficeDocumentConverter
         // Replace legacy font names inside \fonttbl with target unicode font when converting to Unicode
         if (options.TargetCharset is VietnameseCharset.Unicode && !string.IsNullOrWhiteSpace(targetUnicodeFont))
         {
-            // Applies anywhere in the text where a name starting ".Vn" or "VNI-" (any case) is
-            // directly followed by ';', e.g. "{\f0 .VnTime;}" becomes "{\f0 Times New Roman;}".
-            text = System.Text.RegularExpressions.Regex.Replace(text,
-                @"(?i)(\.Vn[A-Za-z0-9\s\-]*|VNI-[A-Za-z0-9\s\-]*)(?=;)", targetUnicodeFont);
+            // Applies inside the {\fonttbl ...} group (its braces balanced) where a name starting
+            // ".Vn" or "VNI-" (any case) is directly followed by ';', e.g. "{\f0 .VnTime;}" becomes
+            // "{\f0 Times New Roman;}". Body text such as "site.vn now;" stays as it is.
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"\{\\fonttbl(?>[^{}]+|\{(?<d>)|\}(?<-d>))*(?(d)(?!))\}",
+                table => System.Text.RegularExpressions.Regex.Replace(table.Value,
+                    @"(?i)(\.Vn[A-Za-z0-9\s\-]*|VNI-[A-Za-z0-9\s\-]*)(?=;)", targetUnicodeFont));
         }
 
         var processed = ToolkitService.Process(text, options);
 
+        // Bytes 0x80-0x9F that the source charset did not take, such as \'93 for a left quote, are
+        // read in the declared ANSI code page (\ansicpgN, else 1252) rather than as C1 controls.
+#if NET
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+#endif
+        var codePage = System.Text.RegularExpressions.Regex.Match(text, @"\\ansicpg(\d+)");
+        var ansi = Encoding.GetEncoding(codePage.Success ? int.Parse(codePage.Groups[1].Value) : 1252);
+
         // Encode processed Unicode text to RTF unicode escapes with ? fallback chars
         var sb = new StringBuilder(processed.Length + 64);
-        foreach (var ch in processed)
+        foreach (var c in processed)
         {
+            var ch = c is >= '\u0080' and <= '\u009F' ? ansi.GetChars(new[] { (byte)c })[0] : c;
             if (ch > 127)
             {
                 sb.Append("\\u").Append((int)ch).Append('?');

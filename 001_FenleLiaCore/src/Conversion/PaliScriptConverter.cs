@@ -31,7 +31,8 @@ public static class PaliScriptConverter
         {
             ["ā"] = "ा", ["i"] = "ि", ["ī"] = "ी",
             ["u"] = "ु", ["ū"] = "ू", ["ṛ"] = "ृ", ["ṝ"] = "ॄ",
-            ["e"] = "े", ["ai"] = "ै", ["o"] = "ो", ["au"] = "ौ"
+            ["e"] = "े", ["ai"] = "ै", ["o"] = "ो", ["au"] = "ौ",
+            ["aa"] = "ा", ["ii"] = "ी", ["uu"] = "ू"
         };
 
     /// <summary>
@@ -155,15 +156,12 @@ public static class PaliScriptConverter
                     i += iast.Length;
                     handled = true;
 
-                    // "ai" and "au" are tested before a bare 'a'. Otherwise "kai" would take the
-                    // inherent a and then emit an independent इ instead of कै.
-                    if (i + 1 < lower.Length &&
-                        (lower.AsSpan(i, 2).SequenceEqual("ai".AsSpan()) ||
-                         lower.AsSpan(i, 2).SequenceEqual("au".AsSpan())))
+                    // Two-letter vowels ("ai", "au" and the doubled "aa", "ii", "uu") are tested
+                    // before a bare 'a'. Otherwise "kai" would take the inherent a and then emit an
+                    // independent इ instead of कै, and "kaa" would give कअ instead of का.
+                    if (i + 1 < lower.Length && IastMatras.TryGetValue(lower.Substring(i, 2), out var pairMatra))
                     {
-                        // This indexer cannot miss, since both "ai" and "au" are keys of
-                        // IastMatras.
-                        sb.Append(IastMatras[lower.Substring(i, 2)]);
+                        sb.Append(pairMatra);
                         i += 2;
                     }
                     else if (i < lower.Length && lower[i] == 'a')

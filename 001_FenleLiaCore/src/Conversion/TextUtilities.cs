@@ -114,8 +114,9 @@ namespace FenleLia.Core.Conversion
 
             bool negative = number < 0;
             ulong remaining = (ulong)(negative ? -number : number);
-            // Indexed by group position: group 0 has no suffix, group 4 is "nghìn tỷ" (10^12).
-            string[] suffixes = { "", " nghìn", " triệu", " tỷ", " nghìn tỷ", " triệu tỷ" };
+            // Indexed by group position: group 0 has no suffix, group 4 is "nghìn tỷ" (10^12) and
+            // group 6 "tỷ tỷ" (10^18), the largest a long reaches.
+            string[] suffixes = { "", " nghìn", " triệu", " tỷ", " nghìn tỷ", " triệu tỷ", " tỷ tỷ" };
 
             List<int> groups = new();
             while (remaining > 0)

@@ -23,7 +23,8 @@ public static class ChineseUserDictionary
             return;
         }
 
-        // Set before loading, so a failed or partial load is never retried during this run.
+        // Set before loading, so a corrupt file is not read again during this run; one that could
+        // not be read is, before a save could overwrite its counts.
         _loaded = true;
         try
         {
@@ -40,6 +41,10 @@ public static class ChineseUserDictionary
                     }
                 }
             }
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            _loaded = false;
         }
         catch
         {

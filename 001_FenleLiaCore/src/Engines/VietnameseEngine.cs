@@ -59,17 +59,24 @@ public sealed class VietnameseEngine : IInputEngine
 
     /// <summary>
     /// One character is removed from each list separately. Modifier keys add to _raw but not to
-    /// _display, so the two lists can have different lengths. Lock and undo state reset only once
-    /// _display is empty.
+    /// _display, so the two lists can have different lengths; then the last key need not be the
+    /// letter removed, and _raw becomes the word as shown so no restore types a deleted letter
+    /// back. Lock and undo state reset only once _display is empty.
     /// </summary>
     public void ProcessBackspace()
     {
+        var keyPerLetter = _raw.Count == _display.Count;
         if (_display.Count > 0)
         {
             _display.RemoveAt(_display.Count - 1);
         }
 
-        if (_raw.Count > 0)
+        if (!keyPerLetter)
+        {
+            _raw.Clear();
+            _raw.AddRange(_display);
+        }
+        else if (_raw.Count > 0)
         {
             _raw.RemoveAt(_raw.Count - 1);
         }
@@ -817,6 +824,11 @@ public sealed class VietnameseEngine : IInputEngine
     /// </summary>
     private bool TryToggleUoHorn(char triggerChar, ToneRule toneRule)
     {
+        if (_undoneModifiers.Contains(char.ToLowerInvariant(triggerChar)))
+        {
+            return false;
+        }
+
         for (var i = 0; i < _display.Count - 1; i++)
         {
             if (!VietnameseTables.TryGetVowelInfo(_display[i], out var first)

@@ -83,12 +83,15 @@ public sealed class AppSettings
 
     /// <summary>
     /// Deep copy by JSON round-trip with default options. Only public read/write properties carry
-    /// over, and a null result gives fresh defaults.
+    /// over, and a null result gives fresh defaults. The macro maps get back their case-insensitive
+    /// keys, as in SettingsStore.Load.
     /// </summary>
     public AppSettings Clone()
     {
         var json = System.Text.Json.JsonSerializer.Serialize(this);
-        return System.Text.Json.JsonSerializer.Deserialize<AppSettings>(json) ?? new AppSettings();
+        var clone = System.Text.Json.JsonSerializer.Deserialize<AppSettings>(json) ?? new AppSettings();
+        SettingsStore.IgnoreCaseInMacroKeys(clone);
+        return clone;
     }
 }
 

@@ -104,14 +104,21 @@ public static class SettingsStore
     /// <summary>
     /// JSON gives the macro maps back with case-sensitive keys, while macro triggers compare
     /// ignoring case (smart case expands "VN" through the key "vn"), so the maps are rebuilt with
-    /// that comparer.
+    /// that comparer. Keys that differ only in case ("Ngay", "ngay") become one, the later winning.
     /// </summary>
-    private static void IgnoreCaseInMacroKeys(AppSettings settings)
+    internal static void IgnoreCaseInMacroKeys(AppSettings settings)
     {
-        settings.Macros = new(settings.Macros, StringComparer.OrdinalIgnoreCase);
+        settings.Macros = IgnoringCase(settings.Macros);
         foreach (var name in settings.MacroProfiles.Keys.ToList())
         {
-            settings.MacroProfiles[name] = new(settings.MacroProfiles[name], StringComparer.OrdinalIgnoreCase);
+            settings.MacroProfiles[name] = IgnoringCase(settings.MacroProfiles[name]);
         }
+    }
+
+    private static Dictionary<string, string> IgnoringCase(Dictionary<string, string> map)
+    {
+        var merged = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        foreach (var pair in map) merged[pair.Key] = pair.Value;
+        return merged;
     }
 }
