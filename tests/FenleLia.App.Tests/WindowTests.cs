@@ -65,6 +65,17 @@ public class WindowTests
 
         Assert.Equal("™", Clipboard.GetText());
         Assert.Equal("Đã sao chép ký hiệu: ™", Ui.Field<Label>(form, "_lblStatus").Text);
+
+        // The clipboard button converts what the clipboard holds, also when nothing is left of it.
+        Clipboard.SetText("TiÕng  ViÖt");
+        Ui.Field<ComboBox>(form, "_cboSource").SelectedIndex = Ui.Field<ComboBox>(form, "_cboSource").FindStringExact("TCVN3 (ABC)");
+        Ui.Field<CheckBox>(form, "_chkNormalizeSpaces").Checked = true;
+        Ui.Click(form, "Chuyển mã Clipboard ngay (Ctrl+Shift+F9)");
+        Assert.Equal("Tiếng Việt", Clipboard.GetText());
+        Clipboard.SetText("   ");
+        Ui.Click(form, "Chuyển mã Clipboard ngay (Ctrl+Shift+F9)");
+        Assert.Equal("", Ui.Field<TextBox>(form, "_txtOutput").Text);
+        Assert.False(Clipboard.ContainsText());
     }
 
     [Fact]
@@ -135,6 +146,11 @@ public class WindowTests
         Ui.AnsweringModals(() => Ui.Click(form, "Xuất (.txt)"), export);
         Assert.Contains("ngay:Hôm nay: {date}", File.ReadAllLines(export));
         Assert.Equal(3, saves);
+
+        // With no profiles yet, keys that differ only in case become one in the seeded profile.
+        settings = new AppSettings { MacroProfiles = [], Macros = new() { ["Ngay"] = "a", ["ngay"] = "b" } };
+        using var seeded = new MacroForm(settings, () => { });
+        Assert.Equal("b", settings.GetActiveMacroMap()["NGAY"]);
     }
 
     [Fact]

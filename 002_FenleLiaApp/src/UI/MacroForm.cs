@@ -31,8 +31,11 @@ public sealed class MacroForm : Form
         {
             // Seeds one profile from the existing Macros map so the profile list is never empty.
             // ReloadProfiles relies on this, because selecting index 0 in an empty combo box would
-            // throw. The copy is case-insensitive, so "Ngay" and "ngay" become one key.
-            _settings.MacroProfiles["Mặc định"] = new Dictionary<string, string>(_settings.Macros, StringComparer.OrdinalIgnoreCase);
+            // throw. The copy is case-insensitive, so "Ngay" and "ngay" become one key, the later
+            // one's value winning.
+            var seeded = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var pair in _settings.Macros) seeded[pair.Key] = pair.Value;
+            _settings.MacroProfiles["Mặc định"] = seeded;
         }
 
         Text = "FenleLia — Quản lý Bộ gõ tắt theo Ngữ cảnh (Macro Profiles)";

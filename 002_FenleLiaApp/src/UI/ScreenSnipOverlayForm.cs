@@ -139,7 +139,7 @@ public sealed class ScreenSnipOverlayForm : Form
         using var hintBrush = new SolidBrush(Color.FromArgb(220, 15, 23, 42));
         g.FillRectangle(hintBrush, hintRect);
         using var font = new Font("Segoe UI", 10F, FontStyle.Bold);
-        var sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+        using var sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
         g.DrawString("Kéo chuột chọn vùng cần nhận dạng chữ (OCR)  •  ESC để hủy", font, Brushes.White, hintRect, sf);
     }
 

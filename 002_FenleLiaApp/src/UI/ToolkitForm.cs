@@ -536,7 +536,10 @@ public sealed class ToolkitForm : Form
         var input = Clipboard.GetText();
         var options = BuildOptions();
         var output = ToolkitService.Process(input, options);
-        Clipboard.SetText(output);
+        // SetText refuses an empty string, so an empty result (e.g. only spaces, normalised)
+        // empties the clipboard instead.
+        if (output.Length > 0) Clipboard.SetText(output);
+        else Clipboard.Clear();
         _txtInput.Text = input;
         _txtOutput.Text = output;
         SetStatus($"Đã chuyển mã Clipboard ({options.SourceCharset.GetDisplayName()} → {options.TargetCharset.GetDisplayName()}).");
