@@ -47,8 +47,7 @@ public class ChineseTests
         // A frequency file that is locked when the next run first reads it is read again at the
         // next pick instead of being overwritten.
         var count = ChineseUserDictionary.GetFrequency("ren", "认");
-        typeof(ChineseUserDictionary).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
-        ((Dictionary<string, int>)typeof(ChineseUserDictionary).GetField("Frequencies", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Clear();
+        StartAgain("Frequencies");
         using (File.Open(Path.Combine(SettingsStore.GetAppDataDirectory(), "chinese_freq.json"), FileMode.Open, FileAccess.Read, FileShare.None))
         {
             Assert.Equal("人", TypingHost.Type(engine, "ren ", Settings));
@@ -66,6 +65,23 @@ public class ChineseTests
         Assert.Equal(2, ChineseUserDictionary.ImportCustomDictionary(file));
         Assert.Equal(0, ChineseUserDictionary.ImportCustomDictionary(file));
         Assert.Equal(["甲", "乙"], ChineseDictionary.LookupPinyin("qwzx", traditional: false));
+
+        // The app's own file, locked when the next run first reads it, is not saved over by an import.
+        StartAgain("CustomEntries");
+        using (File.Open(Path.Combine(SettingsStore.GetAppDataDirectory(), "custom_chinese.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+        {
+            Assert.Empty(ChineseUserDictionary.GetCustomMatches("qwzx"));
+        }
+        File.WriteAllLines(file, ["qwzy=丙"]);
+        Assert.Equal(1, ChineseUserDictionary.ImportCustomDictionary(file));
+        Assert.Equal(["甲", "乙"], ChineseUserDictionary.GetCustomMatches("qwzx"));
+    }
+
+    /// <summary>Forgets what the user dictionary has loaded, as a new run of the program would.</summary>
+    private static void StartAgain(string loadedMap)
+    {
+        typeof(ChineseUserDictionary).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
+        ((System.Collections.IDictionary)typeof(ChineseUserDictionary).GetField(loadedMap, BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Clear();
     }
 
     [Fact]

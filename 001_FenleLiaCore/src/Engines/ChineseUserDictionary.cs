@@ -124,6 +124,11 @@ public static class ChineseUserDictionary
                 }
             }
         }
+        catch (Exception ex) when (path == CustomDictPath && ex is IOException or UnauthorizedAccessException)
+        {
+            // The app's own file is read again on the next call, before an import could save over it.
+            _loaded = false;
+        }
         catch
         {
             // Ignore file read errors
