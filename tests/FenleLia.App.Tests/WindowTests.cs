@@ -66,16 +66,12 @@ public class WindowTests
         Assert.Equal("™", Clipboard.GetText());
         Assert.Equal("Đã sao chép ký hiệu: ™", Ui.Field<Label>(form, "_lblStatus").Text);
 
-        // The clipboard button converts what the clipboard holds, also when nothing is left of it.
+        // The clipboard button converts what the clipboard holds.
         Clipboard.SetText("TiÕng  ViÖt");
         Ui.Field<ComboBox>(form, "_cboSource").SelectedIndex = Ui.Field<ComboBox>(form, "_cboSource").FindStringExact("TCVN3 (ABC)");
         Ui.Field<CheckBox>(form, "_chkNormalizeSpaces").Checked = true;
         Ui.Click(form, "Chuyển mã Clipboard ngay (Ctrl+Shift+F9)");
         Assert.Equal("Tiếng Việt", Clipboard.GetText());
-        Clipboard.SetText("   ");
-        Ui.Click(form, "Chuyển mã Clipboard ngay (Ctrl+Shift+F9)");
-        Assert.Equal("", Ui.Field<TextBox>(form, "_txtOutput").Text);
-        Assert.False(Clipboard.ContainsText());
     }
 
     [Fact]

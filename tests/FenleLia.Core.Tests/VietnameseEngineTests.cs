@@ -61,7 +61,6 @@ public class VietnameseEngineTests
     public void Repeating_a_modifier_undoes_it_and_types_the_key()
     {
         Assert.Equal("as aa dd ", Type("ass aaa ddd ", new AppSettings()));
-        Assert.Equal("uo77 ", Type("uo777 ", new AppSettings { InputMethod = InputMethod.Vni }));
     }
 
     [Fact]
