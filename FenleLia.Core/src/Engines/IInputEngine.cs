@@ -1,37 +1,45 @@
-using System;
-using System.Collections.Generic;
+using FenleLia.Core.Models;
 
 namespace FenleLia.Core.Engines;
 
-public readonly record struct InputProcessResult(
-    bool Handled,
-    int BackspaceCount,
-    string ReplacementText)
+/// <summary>
+/// Contract implemented by every input engine (Vietnamese Telex/VNI/VIQR and
+/// the Chinese engine). Higher layers only talk to this interface.
+/// </summary>
+public interface IInputEngine
 {
+    /// <summary>Stable engine identifier, e.g. "vietnamese" or "chinese".</summary>
+    string Id { get; }
+
+    /// <summary>Human readable engine name shown in the UI indicator.</summary>
+    string DisplayName { get; }
+
+    /// <summary>Short 1-2 letter label for the tray/UI indicator.</summary>
+    string ShortBadge { get; }
+
+    /// <summary>Word currently being composed (may be empty).</summary>
+    string CurrentWord { get; }
+
+    /// <summary>Raw keystrokes that generated the current word (used for restore).</summary>
+    string RawWord { get; }
+
     /// <summary>
-    /// Handled false lets the key through unchanged. Replace(0, "") is handled, so the key is
-    /// swallowed without editing text.
+    /// Handles a single typed character. The text to emit is returned in
+    /// <see cref="InputProcessResult.ReplacementText"/>.
     /// </summary>
-    public static InputProcessResult PassThrough => new(false, 0, string.Empty);
-    public static InputProcessResult Replace(int backspaces, string text) => new(true, backspaces, text);
-}
+    InputProcessResult ProcessChar(char ch, AppSettings settings);
 
-public sealed class InputEngineRegistry
-{
-    private readonly Dictionary<string, IInputEngine> _engines = new(StringComparer.OrdinalIgnoreCase);
+    /// <summary>
+    /// Handles a word-boundary key (space/punctuation/enter).
+    /// </summary>
+    InputProcessResult ProcessWordBoundary(char boundaryChar, AppSettings settings);
 
-    public void Register(IInputEngine engine)
-    {
-        // Ids compare case-insensitively. Registering a second engine with the same id replaces
-        // the first.
-        _engines[engine.Id] = engine;
-    }
+    /// <summary>Restores the raw typed keystrokes for the word currently being composed.</summary>
+    InputProcessResult RestoreRawWord();
 
-    public IInputEngine? Get(string id)
-    {
-        // Returns null for an unregistered id instead of throwing.
-        return _engines.TryGetValue(id, out var engine) ? engine : null;
-    }
+    /// <summary>Applies backspace semantics to the word currently being composed.</summary>
+    void ProcessBackspace();
 
-    public IReadOnlyCollection<IInputEngine> All => _engines.Values;
+    /// <summary>Clears any in-flight word state.</summary>
+    void Reset();
 }
