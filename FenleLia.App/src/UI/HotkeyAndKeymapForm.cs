@@ -239,13 +239,13 @@ public sealed class HotkeyAndKeymapForm : Form
         };
     }
 
-    private static void AddKmPair(TableLayoutPanel grid, int row, string l1, TextBox t1, string l2, TextBox t2)
+    private static void AddKmPair(TableLayoutPanel grid, int row, string leftLabel, TextBox leftBox, string rightLabel, TextBox rightBox)
     {
-        grid.Controls.Add(new Label { Text = l1, AutoSize = true, Anchor = AnchorStyles.Left, Padding = new Padding(0, 5, 0, 5) }, 0, row);
-        grid.Controls.Add(t1, 1, row);
+        grid.Controls.Add(new Label { Text = leftLabel, AutoSize = true, Anchor = AnchorStyles.Left, Padding = new Padding(0, 5, 0, 5) }, 0, row);
+        grid.Controls.Add(leftBox, 1, row);
 
-        grid.Controls.Add(new Label { Text = l2, AutoSize = true, Anchor = AnchorStyles.Left, Padding = new Padding(12, 5, 0, 5) }, 2, row);
-        grid.Controls.Add(t2, 3, row);
+        grid.Controls.Add(new Label { Text = rightLabel, AutoSize = true, Anchor = AnchorStyles.Left, Padding = new Padding(12, 5, 0, 5) }, 2, row);
+        grid.Controls.Add(rightBox, 3, row);
     }
 
     /// <summary>

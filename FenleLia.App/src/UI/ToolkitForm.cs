@@ -230,8 +230,8 @@ public sealed class ToolkitForm : Form
         var quickFixRow = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, WrapContents = true, Padding = new Padding(0, 2, 0, 0) };
         var fixCapsBtn = CreateNormalButton("Sửa Caps Lock");
         var fixTelexBtn = CreateNormalButton("Sửa quên TV");
-        var hanzISBtn = CreateNormalButton("Hán 简→繁");
-        var hanzFSBtn = CreateNormalButton("Hán 繁→简");
+        var toTraditionalBtn = CreateNormalButton("Hán 简→繁");
+        var toSimplifiedBtn = CreateNormalButton("Hán 繁→简");
         var pinyinBtn = CreateNormalButton("Hán→Pinyin");
         var hanVietBtn = CreateNormalButton("Hán→Hán-Việt");
         var palVelthuisBtn = CreateNormalButton("Pāli→IAST");
@@ -241,7 +241,7 @@ public sealed class ToolkitForm : Form
         var burmeseBtn = CreateNormalButton("Pāli→Myanmar");
         var khmerBtn = CreateNormalButton("Pāli→Khmer");
         var sinhalaBtn = CreateNormalButton("Pāli→Sinhala");
-        var dismantleBtn = CreateNormalButton("Xóa trùng");
+        var removeDuplicatesBtn = CreateNormalButton("Xóa trùng");
         var stripHtmlBtn = CreateNormalButton("Bỏ HTML");
 
         fixCapsBtn.Click += (_, _) =>
@@ -258,8 +258,8 @@ public sealed class ToolkitForm : Form
             UpdateStatsStatus($"Đã khôi phục tiếng Việt theo kiểu {_settings.InputMethod}", _txtOutput.Text);
         };
 
-        hanzISBtn.Click += (_, _) => { _txtOutput.Text = ChineseConverter.ToTraditional(_txtInput.Text); UpdateStatsStatus("Đã chuyển Chữ Hán Giản thể → Phồn thể", _txtOutput.Text); };
-        hanzFSBtn.Click += (_, _) => { _txtOutput.Text = ChineseConverter.ToSimplified(_txtInput.Text); UpdateStatsStatus("Đã chuyển Chữ Hán Phồn thể → Giản thể", _txtOutput.Text); };
+        toTraditionalBtn.Click += (_, _) => { _txtOutput.Text = ChineseConverter.ToTraditional(_txtInput.Text); UpdateStatsStatus("Đã chuyển Chữ Hán Giản thể → Phồn thể", _txtOutput.Text); };
+        toSimplifiedBtn.Click += (_, _) => { _txtOutput.Text = ChineseConverter.ToSimplified(_txtInput.Text); UpdateStatsStatus("Đã chuyển Chữ Hán Phồn thể → Giản thể", _txtOutput.Text); };
         pinyinBtn.Click += (_, _) => { _txtOutput.Text = ChineseDictionary.HanziToPinyin(_txtInput.Text); UpdateStatsStatus("Đã phiên âm Chữ Hán → Pinyin", _txtOutput.Text); };
         hanVietBtn.Click += (_, _) => { _txtOutput.Text = ChineseDictionary.HanziToHanViet(_txtInput.Text); UpdateStatsStatus("Đã phiên âm Chữ Hán → Hán-Việt", _txtOutput.Text); };
 
@@ -273,10 +273,10 @@ public sealed class ToolkitForm : Form
         khmerBtn.Click += (_, _) => { _txtOutput.Text = PaliScriptConverter.IastToKhmer(PaliScriptConverter.VelthuisToIast(_txtInput.Text)); UpdateStatsStatus("Đã chuyển Pāli → Chữ Khmer (ខ្មែរ)", _txtOutput.Text); };
         sinhalaBtn.Click += (_, _) => { _txtOutput.Text = PaliScriptConverter.IastToSinhala(PaliScriptConverter.VelthuisToIast(_txtInput.Text)); UpdateStatsStatus("Đã chuyển Pāli → Chữ Sinhala (සිංහල)", _txtOutput.Text); };
 
-        dismantleBtn.Click += (_, _) => { _txtOutput.Text = TextUtilities.RemoveDuplicateLines(_txtInput.Text); UpdateStatsStatus("Đã xóa các dòng trùng lặp", _txtOutput.Text); };
+        removeDuplicatesBtn.Click += (_, _) => { _txtOutput.Text = TextUtilities.RemoveDuplicateLines(_txtInput.Text); UpdateStatsStatus("Đã xóa các dòng trùng lặp", _txtOutput.Text); };
         stripHtmlBtn.Click += (_, _) => { _txtOutput.Text = TextUtilities.StripHtmlTags(_txtInput.Text); UpdateStatsStatus("Đã loại bỏ thẻ HTML", _txtOutput.Text); };
 
-        quickFixRow.Controls.AddRange(new Control[] { fixCapsBtn, fixTelexBtn, hanzISBtn, hanzFSBtn, pinyinBtn, hanVietBtn, palVelthuisBtn, palDevaBtn, devaIastBtn, thaiBtn, burmeseBtn, khmerBtn, sinhalaBtn, dismantleBtn, stripHtmlBtn });
+        quickFixRow.Controls.AddRange(new Control[] { fixCapsBtn, fixTelexBtn, toTraditionalBtn, toSimplifiedBtn, pinyinBtn, hanVietBtn, palVelthuisBtn, palDevaBtn, devaIastBtn, thaiBtn, burmeseBtn, khmerBtn, sinhalaBtn, removeDuplicatesBtn, stripHtmlBtn });
 
         textLayout.Controls.Add(textSplit, 0, 0);
         textLayout.Controls.Add(actionRow, 0, 1);

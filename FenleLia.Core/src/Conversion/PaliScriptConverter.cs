@@ -188,14 +188,14 @@ public static class PaliScriptConverter
             if (!handled)
             {
                 // Two-letter keys are tried first, so "aa" becomes आ rather than two अ.
-                if (i + 1 < lower.Length && IastIndependentVowels.TryGetValue(lower.Substring(i, 2), out var dv))
+                if (i + 1 < lower.Length && IastIndependentVowels.TryGetValue(lower.Substring(i, 2), out var pairVowel))
                 {
-                    sb.Append(dv);
+                    sb.Append(pairVowel);
                     i += 2;
                 }
-                else if (IastIndependentVowels.TryGetValue(lower[i].ToString(), out var dv2))
+                else if (IastIndependentVowels.TryGetValue(lower[i].ToString(), out var vowel))
                 {
-                    sb.Append(dv2);
+                    sb.Append(vowel);
                     i++;
                 }
                 else
@@ -264,9 +264,9 @@ public static class PaliScriptConverter
                 {
                     i += 2;
                 }
-                else if (i + 1 < input.Length && DevaToIastMatra.TryGetValue(input[i + 1], out var mv))
+                else if (i + 1 < input.Length && DevaToIastMatra.TryGetValue(input[i + 1], out var matra))
                 {
-                    sb.Append(mv);
+                    sb.Append(matra);
                     i += 2;
                 }
                 else
@@ -405,7 +405,7 @@ public static class PaliScriptConverter
     /// any method is called, so placement does not matter. A static field initialized by calling
     /// these converters from above this line would, however, see null.
     /// </summary>
-    private static readonly (string Iast, string Myanmar)[] IastToKhmerConsonants =
+    private static readonly (string Iast, string Khmer)[] IastToKhmerConsonants =
     [
         ("kh", "ខ"), ("gh", "ឃ"), ("ch", "ឆ"), ("jh", "ឈ"),
         ("ṭh", "ឋ"), ("ḍh", "ឍ"), ("th", "ថ"), ("dh", "ធ"), ("ph", "ផ"), ("bh", "ភ"),
@@ -415,7 +415,7 @@ public static class PaliScriptConverter
         ("ḷ", "ឡ"), ("v", "វ"), ("s", "ស"), ("h", "ហ")
     ];
 
-    private static readonly (string Iast, string Myanmar)[] IastToSinhalaConsonants =
+    private static readonly (string Iast, string Sinhala)[] IastToSinhalaConsonants =
     [
         ("kh", "ඛ"), ("gh", "ඝ"), ("ch", "ඡ"), ("jh", "ඣ"),
         ("ṭh", "ඨ"), ("ḍh", "ඪ"), ("th", "ථ"), ("dh", "ධ"), ("ph", "ඵ"), ("bh", "භ"),

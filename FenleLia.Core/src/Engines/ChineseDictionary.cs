@@ -943,8 +943,8 @@ public static class ChineseDictionary
                 // enumerated first.
                 map.TryAdd(c, pinyin);
                 // Also index the traditional version
-                var simp = ChineseConverter.ToTraditional(c.ToString())[0];
-                map.TryAdd(simp, pinyin);
+                var traditional = ChineseConverter.ToTraditional(c.ToString())[0];
+                map.TryAdd(traditional, pinyin);
             }
         }
         return map;
@@ -965,8 +965,8 @@ public static class ChineseDictionary
                 map.TryAdd(c, hanviet);
                 // The reverse direction of the Pinyin map. Each listed character also indexes its
                 // simplified form, so simplified text converts to Hán-Việt too.
-                var simp = ChineseConverter.ToSimplified(c.ToString())[0];
-                map.TryAdd(simp, hanviet);
+                var simplified = ChineseConverter.ToSimplified(c.ToString())[0];
+                map.TryAdd(simplified, hanviet);
             }
         }
         return map;

@@ -1099,14 +1099,14 @@ public sealed class VietnameseEngine : IInputEngine
             return secondIndex;
         }
 
-        var first2 = GetVowel(firstIndex);
-        var second2 = GetVowel(secondIndex);
+        var firstVowel = GetVowel(firstIndex);
+        var secondVowel = GetVowel(secondIndex);
 
         // A word-final oa, oe or uy puts the tone on the first vowel under the Traditional rule
         // ("hòa") and on the second otherwise ("hoà"). Other final pairs, such as "ai", put it on
         // the first.
-        if ((first2.Base == VowelBase.O && (second2.Base == VowelBase.A || second2.Base == VowelBase.E))
-            || (first2.Base == VowelBase.U && second2.Base == VowelBase.Y))
+        if ((firstVowel.Base == VowelBase.O && (secondVowel.Base == VowelBase.A || secondVowel.Base == VowelBase.E))
+            || (firstVowel.Base == VowelBase.U && secondVowel.Base == VowelBase.Y))
         {
             return toneRule == ToneRule.Traditional ? firstIndex : secondIndex;
         }

@@ -68,24 +68,24 @@ public static class VietnameseSpellChecker
             return false;
 
         // Onset, coda and cluster tables are all lowercase, so matching needs a lowercase word.
-        string v = word.ToLowerInvariant();
+        string lower = word.ToLowerInvariant();
 
         // Must consist of Vietnamese letters only.
-        foreach (char c in v)
+        foreach (char c in lower)
             if (!VietnameseTables.IsVietnameseLetter(c)) return false;
 
         int i = 0;
-        int n = v.Length;
+        int n = lower.Length;
 
         // Parse onset.
         string onset;
         // "qu" and "gi" are onsets only when another vowel follows. For example "quê" splits as qu
         // + ê, while "gì" (toned i) falls through to onset "g" + nucleus "ì".
-        if (n >= 3 && v[0] == 'q' && v[1] == 'u' && VietnameseTables.IsVowel(v[2]))
+        if (n >= 3 && lower[0] == 'q' && lower[1] == 'u' && VietnameseTables.IsVowel(lower[2]))
         {
             onset = "qu"; i = 2;
         }
-        else if (n >= 3 && v[0] == 'g' && v[1] == 'i' && VietnameseTables.IsVowel(v[2]))
+        else if (n >= 3 && lower[0] == 'g' && lower[1] == 'i' && VietnameseTables.IsVowel(lower[2]))
         {
             onset = "gi"; i = 2;
         }
@@ -94,8 +94,8 @@ public static class VietnameseSpellChecker
             // Otherwise the onset is every char before the first vowel. A word with no vowel ends
             // up with an empty nucleus below.
             int start = i;
-            while (i < n && !VietnameseTables.IsVowel(v[i])) i++;
-            onset = v[start..i];
+            while (i < n && !VietnameseTables.IsVowel(lower[i])) i++;
+            onset = lower[start..i];
         }
 
         if (!ValidOnsets.Contains(onset)) return false;
@@ -103,11 +103,11 @@ public static class VietnameseSpellChecker
         // Parse nucleus: sequence of vowel characters; find total tone.
         ToneMark tone = ToneMark.None;
         var nucleus = new char[n];
-        int ncnt = 0;
+        int nucleusLength = 0;
 
         // The nucleus is the longest run of vowels. It stops at the first consonant, and đ counts
         // as a consonant.
-        while (i < n && VietnameseTables.TryGetVowelInfo(v[i], out var info))
+        while (i < n && VietnameseTables.TryGetVowelInfo(lower[i], out var info))
         {
             if (info.Tone != ToneMark.None)
             {
@@ -116,19 +116,19 @@ public static class VietnameseSpellChecker
                 tone = info.Tone;
             }
             // Accumulate form without tone for cluster-table matching.
-            nucleus[ncnt++] = VietnameseTables.ComposeVowel(info.Base, info.Mod, ToneMark.None, false);
+            nucleus[nucleusLength++] = VietnameseTables.ComposeVowel(info.Base, info.Mod, ToneMark.None, false);
             i++;
         }
 
         // This rejects vowel-less words such as "ng", whose onset alone would pass.
-        if (ncnt == 0) return false;
+        if (nucleusLength == 0) return false;
 
-        string nucleusStr = new string(nucleus, 0, ncnt);
+        string nucleusStr = new string(nucleus, 0, nucleusLength);
 
         if (!ValidVowelClusters.Contains(nucleusStr)) return false;
 
         // Remaining is the coda.
-        string coda = v[i..];
+        string coda = lower[i..];
 
         // Any trailing text that is not exactly one listed coda fails here, including a vowel
         // after a consonant.
