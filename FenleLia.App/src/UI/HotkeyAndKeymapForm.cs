@@ -139,7 +139,7 @@ public sealed class HotkeyAndKeymapForm : Form
             Text = "Lưu thay đổi", 
             AutoSize = true, 
             Padding = new Padding(12, 4, 12, 4), 
-            BackColor = Color.FromArgb(21, 112, 239), 
+            BackColor = ThemeManager.Light.AccentBlue, 
             ForeColor = Color.White, 
             FlatStyle = FlatStyle.Flat, 
             Tag = "AccentButton" 

@@ -83,7 +83,7 @@ public sealed class MacroForm : Form
         {
             Text = "Thêm / Cập nhật",
             AutoSize = true,
-            BackColor = Color.FromArgb(21, 112, 239),
+            BackColor = ThemeManager.Light.AccentBlue,
             ForeColor = Color.White,
             FlatStyle = FlatStyle.Flat,
             Tag = "AccentButton",

@@ -58,7 +58,7 @@ public sealed class QuickLookupForm : Form
         var btnClose = new Button { Text = "Đóng", AutoSize = true, Padding = new Padding(10, 4, 10, 4), FlatStyle = FlatStyle.Flat };
         btnClose.Click += (_, _) => Close();
 
-        var btnCopy = new Button { Text = "Sao chép kết quả", AutoSize = true, Padding = new Padding(10, 4, 10, 4), BackColor = Color.FromArgb(21, 112, 239), ForeColor = Color.White, Tag = "AccentButton", FlatStyle = FlatStyle.Flat };
+        var btnCopy = new Button { Text = "Sao chép kết quả", AutoSize = true, Padding = new Padding(10, 4, 10, 4), BackColor = ThemeManager.Light.AccentBlue, ForeColor = Color.White, Tag = "AccentButton", FlatStyle = FlatStyle.Flat };
         // Clipboard.SetText throws on an empty string, so the copy is skipped when there is no
         // result.
         btnCopy.Click += (_, _) => { if (!string.IsNullOrEmpty(_txtResult.Text)) Clipboard.SetText(_txtResult.Text); };

@@ -126,7 +126,7 @@ public sealed class ScreenSnipOverlayForm : Form
             // Same source and destination rectangles because both share one coordinate space; this
             // redraws the selection undimmed.
             g.DrawImage(_screenSnapshot, _selectionRect, _selectionRect, GraphicsUnit.Pixel);
-            using var pen = new Pen(Color.FromArgb(59, 130, 246), 2F);
+            using var pen = new Pen(ThemeManager.Dark.AccentBlue, 2F);
             g.DrawRectangle(pen, _selectionRect);
         }
 

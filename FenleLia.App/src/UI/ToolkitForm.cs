@@ -156,7 +156,7 @@ public sealed class ToolkitForm : Form
         textSplit.Panel2.Controls.Add(WrapWithHeader("Kết quả", _txtOutput));
 
         var actionRow = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, Padding = new Padding(0, 8, 0, 2) };
-        var convertButton = CreateAccentButton("Chuyển mã ngay", Color.FromArgb(21, 112, 239));
+        var convertButton = CreateAccentButton("Chuyển mã ngay", ThemeManager.Light.AccentBlue);
         var detectButton = CreateNormalButton("Tự nhận diện nguồn");
         var pasteButton = CreateNormalButton("Dán Clipboard");
         var copyButton = CreateAccentButton("Sao chép kết quả", Color.FromArgb(16, 185, 129));
@@ -290,7 +290,7 @@ public sealed class ToolkitForm : Form
         fileLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
         fileLayout.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
 
-        var clipboardConvertBtn = CreateAccentButton("Chuyển mã Clipboard ngay (Ctrl+Shift+F9)", Color.FromArgb(217, 45, 32));
+        var clipboardConvertBtn = CreateAccentButton("Chuyển mã Clipboard ngay (Ctrl+Shift+F9)", ThemeManager.Light.AccentRed);
         clipboardConvertBtn.Click += (_, _) => ConvertClipboardNow();
         fileLayout.Controls.Add(clipboardConvertBtn, 0, 0);
         fileLayout.SetColumnSpan(clipboardConvertBtn, 3);
@@ -335,7 +335,7 @@ public sealed class ToolkitForm : Form
             if (d.ShowDialog(this) == DialogResult.OK) _txtTargetFile.Text = d.FileName;
         };
 
-        var convertFileBtn = CreateAccentButton("Chuyển mã tệp (Giữ nguyên định dạng)", Color.FromArgb(21, 112, 239));
+        var convertFileBtn = CreateAccentButton("Chuyển mã tệp (Giữ nguyên định dạng)", ThemeManager.Light.AccentBlue);
         convertFileBtn.Click += (_, _) => ConvertSingleFile();
 
         fileLayout.Controls.Add(new Label { Text = "Tệp nguồn:", AutoSize = true, Anchor = AnchorStyles.Left }, 0, 3);
