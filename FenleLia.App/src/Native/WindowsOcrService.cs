@@ -48,10 +48,9 @@ internal static class WindowsOcrService
 
     using var memStream = new MemoryStream();
     bitmap.Save(memStream, System.Drawing.Imaging.ImageFormat.Png);
-    var bytes = memStream.ToArray();
 
     using var ras = new InMemoryRandomAccessStream();
-    await ras.WriteAsync(bytes.AsBuffer());
+    await ras.WriteAsync(memStream.ToArray().AsBuffer());
     // Writing leaves the stream positioned at its end, so rewind it or the decoder reads nothing.
     ras.Seek(0);
 

@@ -185,10 +185,9 @@ public sealed class HotkeyAndKeymapForm : Form
             e.SuppressKeyPress = true;
             e.Handled = true;
 
-            var code = e.KeyCode;
             // A modifier pressed on its own is ignored, so holding Ctrl before the main key does
             // not record Ctrl as the key itself.
-            if (code is Keys.ShiftKey or Keys.ControlKey or Keys.Menu or Keys.LWin or Keys.RWin)
+            if (e.KeyCode is Keys.ShiftKey or Keys.ControlKey or Keys.Menu or Keys.LWin or Keys.RWin)
             {
                 return;
             }
@@ -220,8 +219,7 @@ public sealed class HotkeyAndKeymapForm : Form
 
         _hotkeyBoxes[id] = (copy, box);
 
-        var lbl = new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left, Padding = new Padding(0, 4, 0, 4) };
-        grid.Controls.Add(lbl, 0, row);
+        grid.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left, Padding = new Padding(0, 4, 0, 4) }, 0, row);
         grid.Controls.Add(box, 1, row);
         grid.Controls.Add(btnClear, 2, row);
     }

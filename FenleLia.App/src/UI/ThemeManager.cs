@@ -10,7 +10,8 @@ namespace FenleLia.App.UI;
 internal static class ThemeManager
 {
     /// <summary>
-    /// Value passed to DwmSetWindowAttribute: 1 requests a dark title bar and 0 a light one.
+    /// Attribute passed to DwmSetWindowAttribute; its value 1 requests a dark title bar and 0 a
+    /// light one.
     /// </summary>
     private const int DWMWA_USE_IMMERSIVE_DARK_MODE = 20;
 

@@ -23,8 +23,7 @@ public static partial class CharsetConverter
         if (string.IsNullOrEmpty(input)) return input;
         if (source == target) return input;
         // Every conversion pivots through Unicode NFC.
-        string unicode = ToUnicode(input, source);
-        return FromUnicode(unicode, target);
+        return FromUnicode(ToUnicode(input, source), target);
     }
 
     /// <summary>Decode text in a Vietnamese charset and return Unicode NFC.</summary>

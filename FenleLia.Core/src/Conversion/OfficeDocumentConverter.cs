@@ -359,8 +359,7 @@ public static class OfficeDocumentConverter
     public static void ConvertAnyFile(string inputPath, string outputPath, ToolkitOptions options,
         string targetUnicodeFont = "Times New Roman")
     {
-        var ext = Path.GetExtension(inputPath).ToLowerInvariant();
-        switch (ext)
+        switch (Path.GetExtension(inputPath).ToLowerInvariant())
         {
             case ".docx":
                 ConvertDocx(inputPath, outputPath, options, targetUnicodeFont);

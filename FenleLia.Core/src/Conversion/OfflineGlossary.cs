@@ -147,8 +147,7 @@ public static class OfflineGlossary
         // Ignoring case here matches the table. "Namo namo" gives a single line, spelled as first
         // seen: "  Namo : Đảnh lễ, kính lễ, quy kính".
         var found = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        var words = iastText.Split(new[] { ' ', '\t', '\r', '\n', ',', '.', ';', '!', '?', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
-        foreach (var w in words)
+        foreach (var w in iastText.Split(new[] { ' ', '\t', '\r', '\n', ',', '.', ';', '!', '?', '(', ')' }, StringSplitOptions.RemoveEmptyEntries))
         {
             if (found.Add(w))
             {

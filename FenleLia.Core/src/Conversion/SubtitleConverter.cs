@@ -31,8 +31,7 @@ namespace FenleLia.Core.Conversion
 
             // CRLF is collapsed first so splitting on '\n' leaves no '\r' on each line; the rejoin
             // uses Environment.NewLine, so output endings follow the platform, not the input.
-            var normalizedContent = content.Replace("\r\n", "\n");
-            var lines = normalizedContent.Split('\n');
+            var lines = content.Replace("\r\n", "\n").Split('\n');
 
             for (var i = 0; i < lines.Length; i++)
             {
@@ -58,8 +57,7 @@ namespace FenleLia.Core.Conversion
         {
             if (string.IsNullOrEmpty(content)) return content;
 
-            var normalizedContent = content.Replace("\r\n", "\n");
-            var lines = normalizedContent.Split('\n');
+            var lines = content.Replace("\r\n", "\n").Split('\n');
 
             for (var i = 0; i < lines.Length; i++)
             {

@@ -135,8 +135,7 @@ namespace FenleLia.Core.Conversion
                 // Only the leading group omits "không trăm", e.g. 2005 -> "Hai nghìn không trăm lẻ
                 // năm".
                 bool readZeroHundred = g < groups.Count - 1;
-                string group = ReadThreeDigits(value, readZeroHundred);
-                parts.Add(group + suffixes[g]);
+                parts.Add(ReadThreeDigits(value, readZeroHundred) + suffixes[g]);
             }
 
             string result = string.Join(" ", parts).Trim();

@@ -132,14 +132,13 @@ public sealed class ChinesePinyinEngine : ICandidateEngine
         }
 
         var chosen = page[indexInPage];
-        var oldKey = _buffer;
-        // Capture the key and the delete count before Reset clears the buffer. Typing "ni" then
-        // picking 你 gives Replace(2, "你"), which erases the two pass-through letters.
+        // Capture the delete count before Reset clears the buffer. Typing "ni" then picking 你
+        // gives Replace(2, "你"), which erases the two pass-through letters.
         var backspaces = _buffer.Length;
 
         // Frequency is recorded before Reset so the stats key is the typed reading, not an empty
         // string.
-        ChineseUserDictionary.RecordSelection(oldKey, chosen);
+        ChineseUserDictionary.RecordSelection(_buffer, chosen);
         Reset();
 
         return InputProcessResult.Replace(backspaces, chosen);

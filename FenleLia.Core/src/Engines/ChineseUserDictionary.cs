@@ -30,11 +30,10 @@ public static class ChineseUserDictionary
         {
             if (File.Exists(FreqPath))
             {
-                var text = File.ReadAllText(FreqPath);
-                var json = JsonSerializer.Deserialize<Dictionary<string, int>>(text);
-                if (json is not null)
+                var saved = JsonSerializer.Deserialize<Dictionary<string, int>>(File.ReadAllText(FreqPath));
+                if (saved is not null)
                 {
-                    foreach (var kvp in json)
+                    foreach (var kvp in saved)
                     {
                         // Entries from the file overwrite any in-memory count for the same key.
                         Frequencies[kvp.Key] = kvp.Value;
@@ -79,8 +78,7 @@ public static class ChineseUserDictionary
         var count = 0;
         try
         {
-            var lines = File.ReadAllLines(path);
-            foreach (var rawLine in lines)
+            foreach (var rawLine in File.ReadAllLines(path))
             {
                 var line = rawLine.Trim();
                 if (string.IsNullOrEmpty(line) || line.StartsWith("#") || line.StartsWith(";"))
@@ -111,8 +109,7 @@ public static class ChineseUserDictionary
                     CustomEntries[key] = list;
                 }
 
-                var items = valuesRaw.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (var item in items)
+                foreach (var item in valuesRaw.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     // Only items not already listed are counted. The return value is the number of
                     // new items, so re-importing the same file returns 0.

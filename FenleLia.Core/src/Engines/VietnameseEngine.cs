@@ -444,8 +444,7 @@ public sealed class VietnameseEngine : IInputEngine
 
             if (suffix.HasValue)
             {
-                var isUpper = char.IsUpper(ch);
-                _display.Add(isUpper ? char.ToUpperInvariant(suffix.Value) : suffix.Value);
+                _display.Add(char.IsUpper(ch) ? char.ToUpperInvariant(suffix.Value) : suffix.Value);
                 return true;
             }
         }

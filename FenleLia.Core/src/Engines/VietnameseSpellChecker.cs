@@ -135,10 +135,9 @@ public static class VietnameseSpellChecker
         if (!ValidCodas.Contains(coda)) return false;
 
         // Vowel-softening check: gh/ngh require front vowel.
-        char nucleusFirst = nucleusStr[0];
         // Only the first nucleus vowel decides this. "ghi" and "ca" pass, while "gha" and "ci"
         // fail.
-        bool frontVowel = nucleusFirst is 'e' or 'i' or 'y' or 'ê';
+        bool frontVowel = nucleusStr[0] is 'e' or 'i' or 'y' or 'ê';
 
         if ((onset == "gh" || onset == "ngh") && !frontVowel) return false;
 

@@ -79,16 +79,14 @@ public static class VietnameseTables
         {
             for (int tone = 0; tone < row.Length; tone++)
             {
-                char ch = row[tone];
-                CharToVowel[ch] = new VowelInfo(baseV, mod, (ToneMark)tone, false);
+                CharToVowel[row[tone]] = new VowelInfo(baseV, mod, (ToneMark)tone, false);
             }
         }
         foreach (var ((baseV, mod), row) in UpperRows)
         {
             for (int tone = 0; tone < row.Length; tone++)
             {
-                char ch = row[tone];
-                CharToVowel[ch] = new VowelInfo(baseV, mod, (ToneMark)tone, true);
+                CharToVowel[row[tone]] = new VowelInfo(baseV, mod, (ToneMark)tone, true);
             }
         }
     }

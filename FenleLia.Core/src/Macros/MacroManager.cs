@@ -25,8 +25,7 @@ public static class MacroManager
         if ((activeMacros.TryGetValue(word, out var template) ||
              settings.Macros.TryGetValue(word, out template)) && !string.IsNullOrEmpty(template))
         {
-            string resolved = ResolveDynamicTokens(template);
-            expanded = ApplySmartCase(word, resolved);
+            expanded = ApplySmartCase(word, ResolveDynamicTokens(template));
             return true;
         }
 

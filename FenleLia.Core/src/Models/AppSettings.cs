@@ -140,8 +140,7 @@ public sealed class HotkeyBinding
         if (Alt) parts.Add("Alt");
         if (Shift) parts.Add("Shift");
 
-        string keyName = VkToName(VkCode);
-        parts.Add(keyName);
+        parts.Add(VkToName(VkCode));
         return string.Join(" + ", parts);
     }
 
